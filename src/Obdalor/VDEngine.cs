@@ -63,6 +63,7 @@ namespace Obdalor
             _player = new VDPlayer();
             System.Console.WriteLine("Loading timer...");
             _timer = new VDTimer();
+            _timer.Start();
             System.Console.WriteLine("Loading the window...");
             this.InitializeWindow();
             System.Console.WriteLine("Loading Direct3D...");

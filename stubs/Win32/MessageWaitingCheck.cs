@@ -1,0 +1,47 @@
+// Stand-in glue for User32.dll's PeekMessage (see win32api.c): hands the native library, once, a
+// check for whether Mono's Windows Forms has a message waiting, in the X server or in the
+// thread's own queue.
+using System;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace System.Runtime.CompilerServices
+{
+	[AttributeUsage(AttributeTargets.Method)]
+	internal sealed class ModuleInitializerAttribute : Attribute
+	{
+	}
+}
+
+namespace Win32Api
+{
+	internal static class MessageWaitingCheck
+	{
+		private delegate bool Check();
+
+		private static readonly Check _check = MessageWaiting;
+		private static readonly Type _xplatUI = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
+		private static readonly FieldInfo _displayHandle = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUIX11").GetField("DisplayHandle", BindingFlags.NonPublic | BindingFlags.Static);
+
+		[DllImport("Win32Api")]
+		private static extern void SetMessageWaitingCheck(Check check);
+
+		[DllImport("libX11")]
+		private static extern int XPending(IntPtr display);
+
+		[ModuleInitializer]
+		internal static void Register()
+		{
+			SetMessageWaitingCheck(_check);
+		}
+
+		private static bool MessageWaiting()
+		{
+			object queue = _xplatUI.GetMethod("StartLoop", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { Thread.CurrentThread });
+			return XPending((IntPtr)_displayHandle.GetValue(null)) > 0 || (int)queue.GetType().GetProperty("Count").GetValue(queue) > 0;
+		}
+	}
+}
