@@ -115,7 +115,12 @@ namespace Obdalor.Tests
 				VDGraphics graphics = game.Field<VDGraphics>("_graphics");
 				VDAudio audio = game.Field<VDAudio>("_audio");
 				VDInput input = game.Field<VDInput>("_input");
-				game.Raise("OnKeyDown", new KeyEventArgs(Keys.Escape));
+				// A quick tap: pressed and released between two frames.
+				game.Run(() =>
+				{
+					RunningGame.Raise(game.Form, "OnKeyDown", new KeyEventArgs(Keys.Escape));
+					RunningGame.Raise(game.Form, "OnKeyUp", new KeyEventArgs(Keys.Escape));
+				});
 				Assert.True(game.Ended());
 				Assert.Null(game.Failure);
 				Assert.Null(graphics.Device);

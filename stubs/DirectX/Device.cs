@@ -62,7 +62,6 @@ namespace Microsoft.DirectX.Direct3D
 
 		public bool CheckCooperativeLevel(out int result)
 		{
-			OnWindowResize(this, EventArgs.Empty);
 			result = _lost ? (IsMinimized() ? DeviceLostResult : DeviceNotResetResult) : 0;
 			return result == 0;
 		}

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace Microsoft.DirectX.DirectInput
@@ -41,7 +42,9 @@ namespace Microsoft.DirectX.DirectInput
 	}
 
 	/// <summary>
-	/// The system keyboard or mouse; reading it while it is not acquired throws InputException.
+	/// The system keyboard or mouse; reading it while it is not acquired throws InputException. A
+	/// key pressed since the last read counts as pressed even if it has been released already, as
+	/// the window's events arrive only between frames.
 	/// </summary>
 	public class Device : IDisposable
 	{
@@ -49,6 +52,7 @@ namespace Microsoft.DirectX.DirectInput
 		private Control _window;
 		private bool _acquired;
 		private List<Key> _keysDown = new List<Key>();
+		private List<Key> _keysPressedSinceRead = new List<Key>();
 		private Point? _lastMousePosition;
 		private MouseState _motion;
 
@@ -104,7 +108,9 @@ namespace Microsoft.DirectX.DirectInput
 		public Key[] GetPressedKeys()
 		{
 			CheckAcquired();
-			return _keysDown.ToArray();
+			Key[] pressed = _keysDown.Union(_keysPressedSinceRead).ToArray();
+			_keysPressedSinceRead.Clear();
+			return pressed;
 		}
 
 		public void Dispose()
@@ -128,6 +134,7 @@ namespace Microsoft.DirectX.DirectInput
 			if (Enum.TryParse(keyEventArguments.KeyCode.ToString(), out key) && !_keysDown.Contains(key))
 			{
 				_keysDown.Add(key);
+				_keysPressedSinceRead.Add(key);
 			}
 		}
 

@@ -23,8 +23,10 @@ namespace Win32Api
 		private delegate bool Check();
 
 		private static readonly Check _check = MessageWaiting;
-		private static readonly Type _xplatUI = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
-		private static readonly FieldInfo _displayHandle = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUIX11").GetField("DisplayHandle", BindingFlags.NonPublic | BindingFlags.Static);
+		private static readonly Assembly _windowsForms = typeof(Control).Assembly;
+		private static readonly MethodInfo _threadQueue = _windowsForms.GetType("System.Windows.Forms.XplatUI").GetMethod("StartLoop", BindingFlags.NonPublic | BindingFlags.Static);
+		private static readonly PropertyInfo _queueCount = _windowsForms.GetType("System.Windows.Forms.XEventQueue").GetProperty("Count");
+		private static readonly FieldInfo _displayHandle = _windowsForms.GetType("System.Windows.Forms.XplatUIX11").GetField("DisplayHandle", BindingFlags.NonPublic | BindingFlags.Static);
 
 		[DllImport("Win32Api")]
 		private static extern void SetMessageWaitingCheck(Check check);
@@ -40,8 +42,8 @@ namespace Win32Api
 
 		private static bool MessageWaiting()
 		{
-			object queue = _xplatUI.GetMethod("StartLoop", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { Thread.CurrentThread });
-			return XPending((IntPtr)_displayHandle.GetValue(null)) > 0 || (int)queue.GetType().GetProperty("Count").GetValue(queue) > 0;
+			object queue = _threadQueue.Invoke(null, new object[] { Thread.CurrentThread });
+			return XPending((IntPtr)_displayHandle.GetValue(null)) > 0 || (int)_queueCount.GetValue(queue) > 0;
 		}
 	}
 }
