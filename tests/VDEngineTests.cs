@@ -55,6 +55,9 @@ namespace Obdalor.Tests
 				AssertShows(frame, 46, 30, Color.Black);
 				AssertShows(frame, 40, 34, Color.Black);
 				Assert.Contains(Enumerable.Range(400, 80).SelectMany(x => Enumerable.Range(20, 16).Select(y => frame.GetPixel(x, y))), pixel => pixel.GetBrightness() > 0.5f);
+				// Nearer points get smaller depth values than farther ones.
+				Matrix projection = game.Run(() => game.Field<VDGraphics>("_graphics").Device.Transform.Projection);
+				Assert.True((2f * projection.M33 + projection.M43) / 2f < (100f * projection.M33 + projection.M43) / 100f);
 			}
 		}
 
@@ -71,6 +74,15 @@ namespace Obdalor.Tests
 				game.WaitFrames(3);
 				Assert.Equal(stopped, game.Run(() => player.Location.Z));
 				Assert.Equal(0f, game.Run(() => player.Location.X), 3);
+				// A tap across a frame that took half a second moves half a unit.
+				game.Run(() =>
+				{
+					RunningGame.Raise(game.Form, "OnKeyDown", new KeyEventArgs(Keys.W));
+					RunningGame.Raise(game.Form, "OnKeyUp", new KeyEventArgs(Keys.W));
+					System.Threading.Thread.Sleep(500);
+				});
+				game.WaitFrames(2);
+				Assert.InRange(game.Run(() => player.Location.Z) - stopped, 0.5f, 0.7f);
 			}
 		}
 

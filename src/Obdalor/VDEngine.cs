@@ -161,9 +161,8 @@ namespace Obdalor
         #region GameLoop
         void GameLoop()
         {
-            // The first call's result is discarded; HandleInput gets the value from a second call,
-            // so the time it sees depends on what that call measures.
-            _timer.ElapsedMilliseconds();
+            // The frame's elapsed time is read once; HandleInput gets it in seconds.
+            double elapsedMilliseconds = _timer.ElapsedMilliseconds();
             _timer.UpdateFramesPerSecond(30.0f);
 
             // On device loss every subsystem is shut down, not only graphics; they must be rebuilt
@@ -189,7 +188,7 @@ namespace Obdalor
             switch (_gameState)
             {
                 case GameStates.Game:
-                    this.HandleInput(_timer.ElapsedMilliseconds());
+                    this.HandleInput(elapsedMilliseconds / 1000);
                     _audio.SoundEffectManagement();
                     break;
             }

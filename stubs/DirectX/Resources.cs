@@ -30,7 +30,10 @@ namespace Microsoft.DirectX.Direct3D
 		}
 	}
 
-	public class Surface
+	/// <summary>
+	/// Only the size of a texture's image; it holds nothing to release.
+	/// </summary>
+	public class Surface : IDisposable
 	{
 		internal Surface(SurfaceDescription description)
 		{
@@ -38,6 +41,10 @@ namespace Microsoft.DirectX.Direct3D
 		}
 
 		public SurfaceDescription Description { get; private set; }
+
+		public void Dispose()
+		{
+		}
 	}
 
 	public struct SurfaceDescription
@@ -119,7 +126,10 @@ namespace Microsoft.DirectX.Direct3D
 	/// <summary>
 	/// Draws text with a System.Drawing font.
 	/// </summary>
-	public class Font
+	/// <summary>
+	/// Draws with its own copy of the font it was made from.
+	/// </summary>
+	public class Font : IDisposable
 	{
 		private Device _device;
 		private System.Drawing.Font _font;
@@ -127,7 +137,12 @@ namespace Microsoft.DirectX.Direct3D
 		public Font(Device device, System.Drawing.Font font)
 		{
 			_device = device;
-			_font = font;
+			_font = (System.Drawing.Font)font.Clone();
+		}
+
+		public void Dispose()
+		{
+			_font.Dispose();
 		}
 
 		/// <summary>

@@ -74,11 +74,21 @@ namespace Obdalor.DirectX
             }
         }
         /// <summary>
-        /// Disposes the device before the music; the sound effect template and any clones in the
-        /// list are not disposed here.
+        /// Disposes the playing copies and the sound effect template before the device, then the
+        /// music.
         /// </summary>
         public void Shutdown()
         {
+            foreach (SecondaryBuffer temp in soundEffectList)
+            {
+                temp.Dispose();
+            }
+            soundEffectList.Clear();
+            if (soundEffect != null)
+            {
+                soundEffect.Dispose();
+                soundEffect = null;
+            }
             if (soundDevice != null)
             {
                 soundDevice.Dispose();

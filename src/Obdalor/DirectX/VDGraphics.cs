@@ -80,6 +80,7 @@ namespace Obdalor.DirectX
 
 			System.Drawing.Font temp = new System.Drawing.Font("Arial", 12, FontStyle.Regular);
 			_tempText = new Microsoft.DirectX.Direct3D.Font(_device, temp);
+			temp.Dispose();
 		}
 
 		public Device Device
@@ -218,8 +219,9 @@ namespace Obdalor.DirectX
 
 		private void InitializeCamera()
 		{
-			// A 45 degree field of view using the window's aspect ratio, with a far plane at 500.
-			_device.Transform.Projection = Matrix.PerspectiveFovLH((float)Math.PI / 4, _aspectRatio, 0.0f, 500.0f);
+			// A 45 degree field of view using the window's aspect ratio, with a near plane at 1 and a
+			// far plane at 500.
+			_device.Transform.Projection = Matrix.PerspectiveFovLH((float)Math.PI / 4, _aspectRatio, 1.0f, 500.0f);
 			// The camera sits 10 units back on Z, looks at the origin, and keeps +Y up.
 			_device.Transform.View = Matrix.LookAtLH(new Vector3(0.0f, 0.0f, 10.0f), new Vector3(0.0f, 0.0f, 0.0f), new Vector3(0.0f, 1.0f, 0.0f));	// Position, Target, Up
 		}
@@ -328,6 +330,14 @@ namespace Obdalor.DirectX
 			if (_testTexture.Texture != null)
 			{
 				_testTexture.Shutdown();
+			}
+
+			_testSprite.Shutdown();
+
+			if (_tempText != null)
+			{
+				_tempText.Dispose();
+				_tempText = null;
 			}
 
 			if (_device != null)

@@ -54,6 +54,7 @@ namespace Obdalor.DirectX
             _color = Color.White;
             _sourceRectangle = new Rectangle(0, 0, surface.Description.Width, surface.Description.Height);
             _collisionRectangle = _sourceRectangle;
+            surface.Dispose();
 
             _transform = Matrix.Identity;
         }

@@ -69,6 +69,7 @@ namespace VDEngine.DirectX
 
             System.Drawing.Font tempFont = new System.Drawing.Font( "Arial", 12.0f, System.Drawing.FontStyle.Regular );
             _tempText = new Microsoft.DirectX.Direct3D.Font( _device, tempFont );
+            tempFont.Dispose();
         }
 
         /// <summary>
@@ -363,6 +364,20 @@ namespace VDEngine.DirectX
                 // The check uses the wrapped texture, so a VDTexture whose Texture is null is not
                 // shut down again.
                 _testTexture.Shutdown();
+            }
+
+            // release sprite texture
+            if ( _testSpriteTexture != null )
+            {
+                _testSpriteTexture.Dispose();
+                _testSpriteTexture = null;
+            }
+
+            // release font
+            if ( _tempText != null )
+            {
+                _tempText.Dispose();
+                _tempText = null;
             }
 
             // release device
