@@ -124,10 +124,7 @@ namespace Microsoft.DirectX.Direct3D
 	}
 
 	/// <summary>
-	/// Draws text with a System.Drawing font.
-	/// </summary>
-	/// <summary>
-	/// Draws with its own copy of the font it was made from.
+	/// Draws text with its own copy of the System.Drawing font it was made from.
 	/// </summary>
 	public class Font : IDisposable
 	{
