@@ -242,10 +242,10 @@ namespace Obdalor.DirectX
 
 		public void Render()
 		{
-			int coopererativeLevel;
+			int cooperativeLevel;
 			// Drawing happens only while the device is usable; a lost device during drawing is
 			// caught and the level read again so the checks below can act on it.
-			if (_device.CheckCooperativeLevel(out coopererativeLevel))
+			if (_device.CheckCooperativeLevel(out cooperativeLevel))
 			{
 				try
 				{
@@ -253,20 +253,20 @@ namespace Obdalor.DirectX
 				}
 				catch (DeviceLostException)
 				{
-					_device.CheckCooperativeLevel(out coopererativeLevel);
+					_device.CheckCooperativeLevel(out cooperativeLevel);
 				}
 				catch (DeviceNotResetException)
 				{
-					_device.CheckCooperativeLevel(out coopererativeLevel);
+					_device.CheckCooperativeLevel(out cooperativeLevel);
 				}
 			}
 
 			// These two values are the lost and not-reset results of the cooperative level check.
-			if (coopererativeLevel == -2005530520)
+			if (cooperativeLevel == -2005530520)
 			{
 				// Device is lost and cannot be reset yet.
 			}
-			else if (coopererativeLevel == -2005530519)
+			else if (cooperativeLevel == -2005530519)
 			{
 				// Device is lost but can be reset at this time.
 				_device.Reset(new PresentParameters[] { _presentationParameters });
