@@ -19,12 +19,6 @@ namespace Microsoft.DirectX.Direct3D
 	/// </summary>
 	public class Device : IDisposable
 	{
-		/// <summary>
-		/// The cooperative level results of a lost device and of one that can be reset.
-		/// </summary>
-		private const int DeviceLostResult = -2005530520;
-		private const int DeviceNotResetResult = -2005530519;
-
 		private Control _window;
 		private Bitmap _backBuffer;
 		private Graphics _canvas;
@@ -62,7 +56,7 @@ namespace Microsoft.DirectX.Direct3D
 
 		public bool CheckCooperativeLevel(out int result)
 		{
-			result = _lost ? (IsMinimized() ? DeviceLostResult : DeviceNotResetResult) : 0;
+			result = _lost ? (int)(IsMinimized() ? ResultCode.DeviceLost : ResultCode.DeviceNotReset) : 0;
 			return result == 0;
 		}
 

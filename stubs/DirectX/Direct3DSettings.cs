@@ -21,6 +21,11 @@ namespace Microsoft.DirectX.Direct3D
 
 	public enum PrimitiveType { TriangleList = 4 }
 
+	/// <summary>
+	/// The cooperative level results of a lost device and of one that can be reset.
+	/// </summary>
+	public enum ResultCode { DeviceLost = -2005530520, DeviceNotReset = -2005530519 }
+
 	[Flags]
 	public enum CreateFlags { PureDevice = 0x10, SoftwareVertexProcessing = 0x20, HardwareVertexProcessing = 0x40 }
 

@@ -262,11 +262,11 @@ namespace Obdalor.DirectX
 			}
 
 			// These two values are the lost and not-reset results of the cooperative level check.
-			if (cooperativeLevel == -2005530520)
+			if (cooperativeLevel == (int)ResultCode.DeviceLost)
 			{
 				// Device is lost and cannot be reset yet.
 			}
-			else if (cooperativeLevel == -2005530519)
+			else if (cooperativeLevel == (int)ResultCode.DeviceNotReset)
 			{
 				// Device is lost but can be reset at this time.
 				_device.Reset(new PresentParameters[] { _presentationParameters });

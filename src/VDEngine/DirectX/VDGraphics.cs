@@ -296,12 +296,12 @@ namespace VDEngine.DirectX
             }
 
             // check to see if the device was lost
-            if ( result == -2005530520 )
+            if ( result == (int)ResultCode.DeviceLost )
             {
                 // do nothing, device lost will be called next timer event
             }
             // check to see if the device needs to be re-initialized
-            else if ( result == -2005530519 )
+            else if ( result == (int)ResultCode.DeviceNotReset )
             {
                 // perform a reset command to restore the device
                 _device.Reset( new PresentParameters[] { _presentationParameters } );
