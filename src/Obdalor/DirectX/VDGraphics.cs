@@ -70,7 +70,7 @@ namespace Obdalor.DirectX
 			// and the camera, sprite, texture and font all need the device.
 			DetermineOptions();
 			InitializePresentationParameters();
-			InitializationDevice();
+			InitializeDevice();
 			InitializeCamera();
 			InitializeSprite();
 
@@ -175,7 +175,7 @@ namespace Obdalor.DirectX
 			_presentationParameters.Windowed = !_userDisplaySettings.FullScreen;
 		}
 
-		private void InitializationDevice()
+		private void InitializeDevice()
 		{
 			_device = new Device(_adapter, DeviceType.Hardware, _window, _behaviorFlags, new PresentParameters[] { _presentationParameters });
 

@@ -55,7 +55,7 @@ namespace VDEngine.DirectX
             InitializePresentationParameters();
 
             // construct the device using the presentation parameters
-            InitializationDevice();
+            InitializeDevice();
 
             // position the camera in the world
             InitializeCamera();
@@ -158,7 +158,7 @@ namespace VDEngine.DirectX
         /// Must run after DetermineOptions and InitializePresentationParameters, because it uses
         /// _adapter, _behaviorFlags and _presentationParameters.
         /// </summary>
-        private void InitializationDevice()
+        private void InitializeDevice()
         {
             // create instance of the device using parameter information established above
             _device = new Device( _adapter, DeviceType.Hardware, _engine,
