@@ -59,13 +59,11 @@ namespace Obdalor.DirectX
         /// </summary>
         public bool KeyActivated(Key key)
         {
-            bool result = _keysActivated[(int)key];
-            return result;
+            return _keysActivated[(int)key];
         }
         public bool KeyHeldDown(Key key)
         {
-            bool result = _keysHeldDown[(int)key];
-            return result;
+            return _keysHeldDown[(int)key];
         }
         
         public VDGraphics.MouseLook MouseMoved
@@ -87,8 +85,7 @@ namespace Obdalor.DirectX
         {
             try
             {
-                Key[] keysPressed;
-                keysPressed = _keyboardDevice.GetPressedKeys();
+                Key[] keysPressed = _keyboardDevice.GetPressedKeys();
                 int keysCount = 0;
                 for (keysCount = 0; keysCount < _keysActivated.Length; keysCount++)
                 {
@@ -129,8 +126,7 @@ namespace Obdalor.DirectX
             try
             {
                 _mouseDevice.Poll();
-                MouseState mouseState;
-                mouseState = _mouseDevice.CurrentMouseState;
+                MouseState mouseState = _mouseDevice.CurrentMouseState;
                 // Vertical motion is checked first, so a diagonal move reports only Up or Down.
                 // Positive Y, which DirectInput reports for downward motion, maps to Up.
                 if (mouseState.Y > _previousMouseStateY)

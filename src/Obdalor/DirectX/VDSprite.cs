@@ -79,11 +79,10 @@ namespace Obdalor.DirectX
         {
             get
             {
-                Rectangle rectangle = new Rectangle((int)_position.X + _collisionRectangle.Left,
-                                                    (int)_position.Y + _collisionRectangle.Top,
-                                                    _collisionRectangle.Width,
-                                                    _collisionRectangle.Height);
-                return rectangle;
+                return new Rectangle((int)_position.X + _collisionRectangle.Left,
+                                     (int)_position.Y + _collisionRectangle.Top,
+                                     _collisionRectangle.Width,
+                                     _collisionRectangle.Height);
             }
         }
         #endregion
