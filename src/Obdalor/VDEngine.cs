@@ -167,14 +167,14 @@ namespace Obdalor
 
             // On device loss every subsystem is shut down, not only graphics; they must be rebuilt
             // together when DeviceReset is set.
-            if (_graphics.DeviceLost != false)
+            if (_graphics.DeviceLost)
             {
                 _audio.Shutdown();
                 _input.Shutdown();
                 _graphics.Shutdown();
             }
             
-            if (_graphics.DeviceReset != false)
+            if (_graphics.DeviceReset)
             {
                 // Replacing the objects creates new input and sound devices bound to this form and
                 // restarts the music from the beginning.
@@ -206,19 +206,19 @@ namespace Obdalor
         #region HandleInput
         void HandleInput(double elapsedSeconds)
         {
-            if (_input.KeyHeldDown(Key.W) != false)
+            if (_input.KeyHeldDown(Key.W))
             {
                 _player.Move(VDPlayer.Movement.Forward, elapsedSeconds);
             }
-            if (_input.KeyHeldDown(Key.S) != false)
+            if (_input.KeyHeldDown(Key.S))
             {
                 _player.Move(VDPlayer.Movement.Backward, elapsedSeconds);
             }
-            if (_input.KeyHeldDown(Key.A) != false)
+            if (_input.KeyHeldDown(Key.A))
             {
                 _player.Move(VDPlayer.Movement.StrafeLeft, elapsedSeconds);
             }
-            if (_input.KeyHeldDown(Key.D) != false)
+            if (_input.KeyHeldDown(Key.D))
             {
                 _player.Move(VDPlayer.Movement.StrafeRight, elapsedSeconds);
             }
@@ -242,13 +242,13 @@ namespace Obdalor
                     break;
             }
             // Held, not newly pressed, so a clone starts every frame while F is down.
-            if (_input.KeyHeldDown(Key.F) != false)
+            if (_input.KeyHeldDown(Key.F))
             {
                 _audio.TempOnClick();
             }
             // Order matters: the state is set first so GameLoop skips rendering on shut-down
             // devices before Application.Exit ends the loop.
-            if (_input.KeyHeldDown(Key.Escape) != false)
+            if (_input.KeyHeldDown(Key.Escape))
             {
                 _gameState = GameStates.Exit;
                 _audio.Shutdown();

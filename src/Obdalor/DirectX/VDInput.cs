@@ -95,7 +95,7 @@ namespace Obdalor.DirectX
                 for (keysCount = 0; keysCount < keysPressed.Length; keysCount++)
                 {
                     key = keysPressed[keysCount];
-                    if (_keysHeldDown[(int)key] == false)
+                    if (!_keysHeldDown[(int)key])
                     {
                         _keysActivated[(int)key] = true;
                     }
