@@ -27,9 +27,9 @@ namespace Obdalor.DirectX
             // Priority level needs the owner window's handle, so the form must exist before this
             // runs.
             this.soundDevice.SetCooperativeLevel(owner, CooperativeLevel.Priority);
-            BufferDescription buDesc = new BufferDescription();
-            buDesc.ControlEffects = false;
-            this.soundEffect = new SecondaryBuffer("../../soundeffect.wav", buDesc, soundDevice);
+            BufferDescription bufferDescription = new BufferDescription();
+            bufferDescription.ControlEffects = false;
+            this.soundEffect = new SecondaryBuffer("../../soundeffect.wav", bufferDescription, soundDevice);
             // Initializes the array that will hold all soundeffect objects.
             this.soundEffectList = new ArrayList();
             // Initializes the background music
@@ -49,9 +49,9 @@ namespace Obdalor.DirectX
         {
                 // Playing a clone lets shots overlap; reusing one buffer would restart the sound
                 // on each press.
-                SecondaryBuffer so = this.soundEffect.Clone(this.soundDevice);
-                so.Play(0,BufferPlayFlags.Default);
-                soundEffectList.Add(so);
+                SecondaryBuffer clone = this.soundEffect.Clone(this.soundDevice);
+                clone.Play(0,BufferPlayFlags.Default);
+                soundEffectList.Add(clone);
         }
 
         /// <summary>
