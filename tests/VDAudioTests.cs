@@ -16,9 +16,9 @@ namespace Obdalor.Tests
 			{
 				VDAudio audio = new VDAudio(owner);
 				ArrayList playing = RunningGame.Field<ArrayList>(audio, "soundEffectList");
-				audio.TempOnClick();
-				audio.TempOnClick();
-				audio.TempOnClick();
+				audio.PlaySoundEffect();
+				audio.PlaySoundEffect();
+				audio.PlaySoundEffect();
 				audio.SoundEffectManagement();
 				Assert.Equal(3, playing.Count);
 				// The shooting sound lasts a tenth of a second.

@@ -244,7 +244,7 @@ namespace Obdalor
             // Held, not newly pressed, so a clone starts every frame while F is down.
             if (_input.KeyHeldDown(Key.F))
             {
-                _audio.TempOnClick();
+                _audio.PlaySoundEffect();
             }
             // Order matters: the state is set first so GameLoop skips rendering on shut-down
             // devices before Application.Exit ends the loop.

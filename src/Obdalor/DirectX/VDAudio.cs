@@ -45,7 +45,7 @@ namespace Obdalor.DirectX
         /// <summary>
         /// Plays a copy of the shooting sound and keeps it until it has finished.
         /// </summary>
-        public void TempOnClick()
+        public void PlaySoundEffect()
         {
                 // Playing a clone lets shots overlap; reusing one buffer would restart the sound
                 // on each press.
