@@ -49,7 +49,7 @@ namespace Obdalor.DirectX
 		private VDSprite _testSprite;
 		private VDTexture _testTexture;
 
-		private Microsoft.DirectX.Direct3D.Font _tempText;
+		private Microsoft.DirectX.Direct3D.Font _font;
 
 		public VDGraphics(Control window, VDDisplaySettings options, VDPlayer player, VDTimer timer)
 		{
@@ -79,7 +79,7 @@ namespace Obdalor.DirectX
 			_testTexture = new VDTexture(_device, _aspectRatio);
 
 			System.Drawing.Font temp = new System.Drawing.Font("Arial", 12, FontStyle.Regular);
-			_tempText = new Microsoft.DirectX.Direct3D.Font(_device, temp);
+			_font = new Microsoft.DirectX.Direct3D.Font(_device, temp);
 			temp.Dispose();
 		}
 
@@ -284,7 +284,7 @@ namespace Obdalor.DirectX
 
 
 			// Text formatting and location.
-			_tempText.DrawText(null, string.Format("FPS: {0}", _timer.FramesPerSecond), new Point(400, 20), Color.White);
+			_font.DrawText(null, string.Format("FPS: {0}", _timer.FramesPerSecond), new Point(400, 20), Color.White);
 
 			
 			// Apply world changes.
@@ -334,10 +334,10 @@ namespace Obdalor.DirectX
 
 			_testSprite.Shutdown();
 
-			if (_tempText != null)
+			if (_font != null)
 			{
-				_tempText.Dispose();
-				_tempText = null;
+				_font.Dispose();
+				_font = null;
 			}
 
 			if (_device != null)

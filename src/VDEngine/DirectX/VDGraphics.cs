@@ -30,7 +30,7 @@ namespace VDEngine.DirectX
         private Vector3 _worldTransformation;
 
         private VDTexture _testTexture;
-        private Microsoft.DirectX.Direct3D.Font _tempText;
+        private Microsoft.DirectX.Direct3D.Font _font;
         private Texture _testSpriteTexture;
 
         #endregion
@@ -68,7 +68,7 @@ namespace VDEngine.DirectX
             _testTexture = new VDTexture( _device, _engine.DisplaySettings.AspectRatio );
 
             System.Drawing.Font tempFont = new System.Drawing.Font( "Arial", 12.0f, System.Drawing.FontStyle.Regular );
-            _tempText = new Microsoft.DirectX.Direct3D.Font( _device, tempFont );
+            _font = new Microsoft.DirectX.Direct3D.Font( _device, tempFont );
             tempFont.Dispose();
         }
 
@@ -322,7 +322,7 @@ namespace VDEngine.DirectX
 
             // Null draws the text without a sprite batch; the label sits at a fixed pixel spot and
             // does not move with the back buffer size.
-            _tempText.DrawText( null, String.Format("FPS: {0}", _engine.Timer.FramesPerSecond), new System.Drawing.Point( 400, 20 ), 
+            _font.DrawText( null, String.Format("FPS: {0}", _engine.Timer.FramesPerSecond), new System.Drawing.Point( 400, 20 ), 
                                 System.Drawing.Color.White );
 
             // place the world in the correct cordinates based on the users
@@ -374,10 +374,10 @@ namespace VDEngine.DirectX
             }
 
             // release font
-            if ( _tempText != null )
+            if ( _font != null )
             {
-                _tempText.Dispose();
-                _tempText = null;
+                _font.Dispose();
+                _font = null;
             }
 
             // release device
