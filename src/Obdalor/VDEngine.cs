@@ -27,7 +27,7 @@ namespace Obdalor
     public class VDEngine : Form
     {
 
-        #region Member Variables (put here for now because the OnApplicationIdle routine needs reference to it)
+        #region Member Variables
         private VDDisplaySettings _userDisplaySettings;
         private VDPlayer _player;
         private VDGraphics _graphics;
@@ -76,7 +76,7 @@ namespace Obdalor
         }
         #endregion
 
-        #region Helper AreaCode
+        #region Helper Code
 
         #region Window Functions
         private void InitializeWindow()
@@ -128,14 +128,14 @@ namespace Obdalor
         #endregion
 
 
-        #region Event Listener; OnApplicationIdle goes here
-        // QueryClass: This can be seen as the idle loop by replacing the old loop.
-        //             PeekMessage returns true if there is a message waiting to be processed.
-        //             msg parameter is a structure which contains information about the message.
-        //             Default values are set, 0, 0, 0.
-        //             Rest of the parameter default values set to 0.
-        // ManageEvent: While PeekMessage is false, GameLoop is called, which renders a new frame.
-        //              This will loop until a message is waiting to be processed.
+        #region Event Listener
+        // OnApplicationIdle: This can be seen as the idle loop by replacing the old loop.
+        //                    PeekMessage returns true if there is a message waiting to be processed.
+        //                    msg parameter is a structure which contains information about the message.
+        //                    Default values are set, 0, 0, 0.
+        //                    Rest of the parameter default values set to 0.
+        //                    While PeekMessage is false, GameLoop is called, which renders a new frame.
+        //                    This will loop until a message is waiting to be processed.
         #region Listeners
         void OnApplicationIdle(object sender, EventArgs eventArguments)
         {

@@ -144,7 +144,7 @@ namespace VDEngine.DirectX
             // do not force multi threading off
             _presentationParameters.ForceNoMultiThreadedFlag = false;
 
-            // present instantly (maybe use on, off for fps?)
+            // present instantly
             _presentationParameters.PresentationInterval = PresentInterval.Immediate;
 
             // use discard for performance high
